@@ -1,0 +1,8 @@
+using System.Text.Json.Serialization;
+
+namespace JalreRix.Data.DTO;
+
+public class RouteDataDto : BaseDataDto<RouteDataDutm>
+{
+      
+}

@@ -1,0 +1,5 @@
+namespace JalreRix.Data.DTO;
+
+public class UserDataDto: BaseDataDto<UserDataDutm>
+{
+}

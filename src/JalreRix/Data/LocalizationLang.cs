@@ -1,0 +1,10 @@
+namespace JalreRix.Data
+{
+    public enum LocalizationLang
+    {
+        zh_CN,
+        zh_HK,
+        en_US,
+        l_default
+    }
+}

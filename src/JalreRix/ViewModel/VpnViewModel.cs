@@ -1,0 +1,9 @@
+namespace JalreRix.ViewModel
+{
+    public enum ConnectState
+    {
+        Connected,
+        Disconnected,
+        Connecting
+    }
+}
