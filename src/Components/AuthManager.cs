@@ -1,6 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using HandyControl.Controls;
-using HandyControl.Data;
 using JalreRix.Components.Utils;
 using JalreRix.Data;
 using JalreRix.Data.DTO;

@@ -2,8 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using JalreRix.Components.Utils;
 using JalreRix.Data;
-using JalreRix.Models.ApiModel;
-using JalreRix.Models.Enum;
 using JalreRix.ViewModel;
 using System;
 using System.Collections.Generic;

@@ -5,6 +5,8 @@ using System.Windows.Controls;
 
 namespace JalreRix.Views.Page.Dialog
 {
+    using ViewModel = JalreRix.ViewModel;
+
     public partial class FreeHelp : UserControl
     {
         public FreeHelp()

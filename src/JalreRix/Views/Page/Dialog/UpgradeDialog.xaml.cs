@@ -4,6 +4,8 @@ using System.Windows.Controls;
 
 namespace JalreRix.Views.Page.Dialog
 {
+    using ViewModel = JalreRix.ViewModel;
+
     public partial class UpgradeDialog : UserControl
     {
         private string downloadUrl = string.Empty;

@@ -1,0 +1,7 @@
+using System.Text.Json.Serialization;
+
+namespace JalreRix.Data.DTO;
+
+public class DynamicServerDto : BaseDataDto<DynamicServerDatum>
+{
+}
