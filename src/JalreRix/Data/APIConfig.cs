@@ -3,7 +3,7 @@ namespace JalreRix.Data
     public static class APIConfig
     {
         private static readonly string TestHost = "https://staging.devhost.example";
-        private static readonly string Host = "https://inf.apihost.example";
+        private static readonly string Host = Environment.GetEnvironmentVariable("JALRERIX_API_HOST") ?? "https://inf.apihost.example";
 
         public static string appList = asmUrl("/api/apps");
         public static string reportEvent = asmUrl("/api/apps/report");
@@ -53,7 +53,7 @@ namespace JalreRix.Data
         public static string routeList = asmUrl("/api/servers");
         public static string routeListV2 = asmUrl("/api/v2/servers");
         public static string bindingEmail = asmUrl("/api/auth/bind/email");
-        public static string ipInfo = "https://inf.iplookup.example/api/ip/info";
+        public static string ipInfo = (Environment.GetEnvironmentVariable("JALRERIX_API_HOST") ?? "https://inf.iplookup.example") + "/api/ip/info";
 
         // auto
         public static string randomServer = asmUrl("/api/v2/servers/auto");
