@@ -340,6 +340,7 @@ public partial class AppState : ObservableObject
                     CountryCode = result.Data.List[i].CountryCode,
                     IpNum = FormatNumber(result.Data.List[i].IpNum),
                     IpNumTotal = result.Data.List[i].IpNum,
+                    Weight = result.Data.List[i].Weight,
                     Type = ServerType.Dynamic,
                 };
                 dynamicRouteDataList.Add(data);
@@ -603,7 +604,7 @@ public partial class AppState : ObservableObject
 
     private async Task<ConnectionInfo> GetConnectInfo(RouteDataDto routeData)
     {
-        if (IsRandomRote || routeData.Title == "Auto")
+        if (IsRandomRote || routeData.CountryCode == "Auto")
         {
             if (lastConnectData == null ||
                 countdownManager.GetRemainingSeconds(AppConfig.randomCountdownKey) <= 0)

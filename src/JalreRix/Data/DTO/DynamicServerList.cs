@@ -12,4 +12,7 @@ public class DynamicServerList
 
     [JsonPropertyName("ip_num")]
     public long IpNum { get; set; }
+
+    [JsonPropertyName("weight")]
+    public int Weight { get; set; }
 }

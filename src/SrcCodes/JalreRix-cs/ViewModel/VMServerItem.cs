@@ -68,7 +68,7 @@ public partial class VMServerItem : ObservableObject
             return;
         }
 
-        if(this.Data.Title == "Auto"){
+        if(this.Data.CountryCode == "Auto"){
             AppState.Shared.IsRandomRote = true;
         } else {
             AppState.Shared.IsRandomRote = false;
