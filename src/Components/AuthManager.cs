@@ -309,7 +309,7 @@ public partial class AuthManager : ObservableObject
         }
 
         var res = JsonSerializer.Deserialize<AuthTokenDto>(response);
-        if (res == null)
+        if (res == null || res.Code != 200)
         {
             return false;
         }

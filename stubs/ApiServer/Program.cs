@@ -1,12 +1,14 @@
 // Stand-in for the JalreRix HTTP API (src/JalreRix/Data/APIConfig.cs), for running the client on this
 // machine: an in-memory server on 127.0.0.1 that answers each endpoint the client calls with the JSON its
 // DTOs read. Nothing is paid here: every user stays at vip_level 0.
-// Usage: dotnet run --project stubs/ApiServer [-- PORT]   (default 5080)
+// Usage: dotnet run --project stubs/ApiServer [-- PORT [LATEST_VERSION]]   (default 5080; without a version it
+// answers the caller's own, so no update is offered)
 using System.Security.Cryptography;
 using System.Text.Json;
 using ApiServer;
 
 int port = args.Length > 0 && int.TryParse(args[0], out var p) ? p : 5080;
+string? latestVersion = args.Length > 1 ? args[1] : null;
 var builder = WebApplication.CreateBuilder();
 builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 var app = builder.Build();
@@ -18,6 +20,7 @@ static IResult Fail(int code, string msg, int status = 200) => Results.Json(new 
 static string Field(JsonElement body, string name) => body.TryGetProperty(name, out var v) ? v.ToString() : "";
 static string DeviceId(HttpContext context) => context.Request.Headers["xj-device-id"].ToString();
 static string? Token(HttpContext context) => context.Request.Headers["xj-token"].FirstOrDefault();
+static bool IsEmail(string email) => email.Contains('@');
 
 app.Use(async (context, next) =>
 {
@@ -39,7 +42,7 @@ app.MapGet("/api/configs", () => Ok(new
     web_official_url = "",
 }));
 app.MapGet("/api/sys/version", (HttpContext context) =>
-    Ok(new { version = context.Request.Headers["xj-version"].ToString(), url = "" }));
+    Ok(new { version = latestVersion ?? context.Request.Headers["xj-version"].ToString(), url = "" }));
 app.MapPost("/api/auth/anon-user/token", (HttpContext context) =>
     Ok(new { token = accounts.AnonymousToken(DeviceId(context)) }));
 app.MapGet("/api/auth/user/info", (HttpContext context) =>
@@ -60,10 +63,16 @@ app.MapGet("/api/devie/info", (HttpContext context) =>
     });
 });
 app.MapPost("/api/auth/register/check", (JsonElement body) =>
-    Ok(new { status = accounts.HasAccount(Field(body, "email")) ? 1 : 0 }));
+    !IsEmail(Field(body, "email")) ? Fail(1005, "Invalid email")
+        : Ok(new { status = accounts.HasAccount(Field(body, "email")) ? 1 : 0 }));
 app.MapPost("/api/auth/captcha", (JsonElement body) =>
 {
     string email = Field(body, "email");
+    if (!IsEmail(email))
+    {
+        return Fail(1005, "Invalid email");
+    }
+
     // stands in for the e-mail that carries the code
     Console.WriteLine($"captcha for {email} (code_type {Field(body, "code_type")}): {accounts.NewCaptcha(email)}");
     return Ok();
