@@ -18,6 +18,24 @@ public partial class HomePage : UserControl
     {
         InitializeComponent();
         DataContext = AppState.Shared;
+        var countdownManager = Singleton<MultiCountDownManager>.Instance;
+        countdownManager.Tick += OnCountdownTick;
+        countdownManager.Completed += id => OnCountdownTick(id, 0);
+        ShowChangeIpWait(countdownManager.GetRemainingSeconds(AppConfig.randomCountdownKey));
+    }
+
+    private void OnCountdownTick(string id, long seconds)
+    {
+        if (id == AppConfig.randomCountdownKey)
+        {
+            Dispatcher.Invoke(() => ShowChangeIpWait(seconds));
+        }
+    }
+
+    private void ShowChangeIpWait(long seconds)
+    {
+        ChangeIpButton.IsEnabled = seconds <= 0;
+        ChangeIpButton.Content = seconds > 0 ? $"Change IP ({seconds}s)" : "Change IP";
     }
 
     private async void OnClickConnect(object sender, RoutedEventArgs e)
@@ -40,6 +58,7 @@ public partial class HomePage : UserControl
         else
         {
             await AppState.Shared.ChangeRandomServer();
+            Singleton<MultiCountDownManager>.Instance.Start(AppConfig.randomCountdownKey, AppState.Shared.GetCurrentRandomInterval());
         }
     }
 
