@@ -35,6 +35,10 @@ public class PersistenceTests : IDisposable
         restored.Stop(AppConfig.remainingTimeKey);
         Assert.Equal(-1, new MultiCountDownManager().GetRemainingSeconds(AppConfig.remainingTimeKey));
         first.Stop(AppConfig.remainingTimeKey);
+
+        // a timers file cut off in the middle of an entry restores nothing
+        File.WriteAllBytes(Path.Combine(appFolder, "timers.bin"), [1, 0, 0, 0, 9, 0]);
+        Assert.Equal(-1, new MultiCountDownManager().GetRemainingSeconds(AppConfig.remainingTimeKey));
     }
 
     [Fact]

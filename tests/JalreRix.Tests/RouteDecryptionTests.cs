@@ -12,9 +12,9 @@ public class RouteDecryptionTests
     // the key that RemoteClient.DecryptServer and GetDyRouteData open the server's lists with
     private const string RouteKey = "YOUR_ROUTE_AES_KEY";
 
-    private static byte[] Seal(string plain)
+    private static byte[] Seal(string plain, byte[]? key = null)
     {
-        byte[] key = Encoding.UTF8.GetBytes(RouteKey);
+        key ??= Encoding.UTF8.GetBytes(RouteKey);
         Array.Resize(ref key, 32);
         byte[] iv = RandomNumberGenerator.GetBytes(12);
         byte[] body = Encoding.UTF8.GetBytes(plain);
@@ -46,6 +46,10 @@ public class RouteDecryptionTests
         Assert.Equal("United States", route.Title);
         Assert.Equal(1, route.ChargeType);
         Assert.Equal(5, route.Weight);
+
+        // a 32-byte key that is no UTF-8 text opens the list too
+        byte[] rawKey = Enumerable.Range(0x80, 32).Select(b => (byte)b).ToArray();
+        Assert.Equal(list, AesDecryptor.Decrypt(Convert.ToBase64String(Seal(list, rawKey)), rawKey));
     }
 
     [Fact]

@@ -38,6 +38,22 @@ namespace JalreRix.Components.Utils
                 Array.Resize(ref key, AES_256_KEY_LENGTH);
             }
 
+            return Decrypt(base64EncryptedStr, key);
+        }
+
+        /// <summary>
+        /// 使用字节数组密钥进行AES-GCM解密
+        /// </summary>
+        /// <param name="base64EncryptedStr">Base64编码的密文（包含IV和Tag）</param>
+        /// <param name="secretKey">解密密钥（必须为32字节）</param>
+        /// <returns>解密后的原始文本</returns>
+        public static string Decrypt(string base64EncryptedStr, byte[] secretKey)
+        {
+            if (secretKey == null || secretKey.Length != AES_256_KEY_LENGTH)
+            {
+                throw new ArgumentException("密钥必须是32字节的数组（AES-256）", nameof(secretKey));
+            }
+
             // Base64解码密文
             byte[] cipherData = Convert.FromBase64String(base64EncryptedStr);
             if (cipherData.Length <= (IV_LENGTH + TAG_LENGTH))
@@ -53,7 +69,7 @@ namespace JalreRix.Components.Utils
             Buffer.BlockCopy(cipherData, cipherData.Length - TAG_LENGTH, tag, 0, TAG_LENGTH);
 
             // 创建AES-GCM解密器
-            using (var aesGcm = new AesGcm(key))
+            using (var aesGcm = new AesGcm(secretKey))
             {
                 byte[] decryptedData = new byte[encryptedBody.Length];
 
@@ -68,21 +84,6 @@ namespace JalreRix.Components.Utils
 
                 return Encoding.UTF8.GetString(decryptedData);
             }
-        }
-
-        /// <summary>
-        /// 使用字节数组密钥进行AES-GCM解密
-        /// </summary>
-        /// <param name="base64EncryptedStr">Base64编码的密文（包含IV和Tag）</param>
-        /// <param name="secretKey">解密密钥（必须为32字节）</param>
-        /// <returns>解密后的原始文本</returns>
-        public static string Decrypt(string base64EncryptedStr, byte[] secretKey)
-        {
-            if (secretKey == null || secretKey.Length != AES_256_KEY_LENGTH)
-            {
-                throw new ArgumentException("密钥必须是32字节的数组（AES-256）", nameof(secretKey));
-            }
-            return AesDecryptor.Decrypt(base64EncryptedStr, System.Text.Encoding.UTF8.GetString(secretKey));
         }
     }
 }

@@ -98,15 +98,23 @@ namespace JalreRix.Components.Utils
         {
             if (!File.Exists(this.SaveFilePath)) return new();
             var list = new List<TimerData>();
-            using var reader = new BinaryReader(File.OpenRead(this.SaveFilePath));
-
-            int count = reader.ReadInt32();
-            for (int i = 0; i < count; i++)
+            try
             {
-                int nameLen = reader.ReadInt32();
-                string name = System.Text.Encoding.UTF8.GetString(reader.ReadBytes(nameLen));
-                long endTimeTicks = reader.ReadInt64();
-                list.Add(new TimerData { Id = name, EndTime = new DateTime(endTimeTicks) });
+                using var reader = new BinaryReader(File.OpenRead(this.SaveFilePath));
+
+                int count = reader.ReadInt32();
+                for (int i = 0; i < count; i++)
+                {
+                    int nameLen = reader.ReadInt32();
+                    string name = System.Text.Encoding.UTF8.GetString(reader.ReadBytes(nameLen));
+                    long endTimeTicks = reader.ReadInt64();
+                    list.Add(new TimerData { Id = name, EndTime = new DateTime(endTimeTicks) });
+                }
+            }
+            catch (Exception)
+            {
+                // 文件被截断或损坏：不恢复任何计时
+                return new();
             }
             return list;
         }
