@@ -53,7 +53,11 @@ namespace JalreRix.Components.Proxy
             try
             {
                 if (this.isRun)
-                    this.Disconnect(true);
+                {
+                    // 重连：旧进程退出时不触发断开事件，且等它退出后再启动新进程
+                    this.Disconnect(false);
+                    this.CoreProcess.WaitForExit();
+                }
                 string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "jalrerix");
                 Directory.CreateDirectory(folder);
                 string configPath = Path.Combine(folder, "config.json");
