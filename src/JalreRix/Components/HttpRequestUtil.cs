@@ -147,6 +147,13 @@ namespace JalreRix.Components
                     var response = await PostAsyncDefaultHeader(url, obj);
                     if (response == null || !response.IsSuccessStatusCode)
                     {
+                        if (attempt >= maxRetryCount)
+                        {
+                            return response ?? new HttpResponseMessage(HttpStatusCode.GatewayTimeout);
+                        }
+
+                        response?.Dispose();
+                        await Task.Delay(delay.Value);
                         continue;
                     }
 
@@ -187,6 +194,13 @@ namespace JalreRix.Components
                     var response = await GetAsyncDefaultHeader(url);
                     if (response == null || !response.IsSuccessStatusCode)
                     {
+                        if (attempt >= maxRetryCount)
+                        {
+                            return response ?? new HttpResponseMessage(HttpStatusCode.GatewayTimeout);
+                        }
+
+                        response?.Dispose();
+                        await Task.Delay(delay.Value);
                         continue;
                     }
 
@@ -468,6 +482,8 @@ namespace JalreRix.Components
                     {
                         return response;
                     }
+
+                    response?.Dispose();
                 }
                 catch (Exception)
                 {
