@@ -307,7 +307,9 @@ namespace JalreRix.Components
                         break;
                     }
 
-                    string errorStr = response?.ToString();
+                    string errorStr = response == null || response.StatusCode == HttpStatusCode.OK
+                        ? null
+                        : new StreamReader(response.GetResponseStream()).ReadToEnd();
                     if (!string.IsNullOrEmpty(errorStr))
                     {
                         return errorStr;
