@@ -322,12 +322,14 @@ public partial class AppState : ObservableObject
             var res = await remoteClient.Get(APIConfig.dynamicServerList, 99, 7);
             if (res == null)
             {
+                IsDynamicLoading = false;
                 return;
             }
 
             var result = JsonSerializer.Deserialize<DynamicServerDto>(res);
-            if (result?.Data.List == null)
+            if (result?.Data?.List == null)
             {
+                IsDynamicLoading = false;
                 return;
             }
 
@@ -353,6 +355,8 @@ public partial class AppState : ObservableObject
         }
         catch (Exception e)
         {
+            IsDynamicLoading = false;
+            Trace.WriteLine("LoadDynamicListTask error: " + e.Message);
         }
     }
 
@@ -385,7 +389,7 @@ public partial class AppState : ObservableObject
             ConnectState = ConnectState.Connecting;
             if (!(await CheckRegion()))
             {
-                HandleCheckResult(CheckResult.NotSupport);
+                HandleCheckResult(NotSupportRegion ? CheckResult.NotSupport : CheckResult.CheckFailed);
                 return;
             }
 
@@ -520,6 +524,7 @@ public partial class AppState : ObservableObject
             var statusRes = JsonSerializer.Deserialize<NormalDto>(res);
             if (statusRes != null)
             {
+                NotSupportRegion = statusRes.Code == 10002;
                 if (statusRes.Code == 200)
                 {
                     return true;
@@ -553,6 +558,7 @@ public partial class AppState : ObservableObject
         }
         else
         {
+            IsTestingConnect = false;
             return false;
         }
     }
