@@ -49,21 +49,23 @@ public partial class NavigationManager : ObservableObject
         }
 
         // 检查在栈中是否有该页面
+        UserControl? existing = null;
         foreach (var page in navigationStack)
         {
             if (page.GetType() == userControlType)
             {
-                return;
+                existing = page;
+                break;
             }
         }
 
         // 如果没有找到已经创建的页面，则创建新实例
         try
         {
-            UserControl? instance = Activator.CreateInstance(userControlType) as UserControl;
+            UserControl? instance = existing ?? Activator.CreateInstance(userControlType) as UserControl;
             if (instance != null)
             {
-                navigationStack.Push(instance); // 将新的 UserControl 入栈
+                navigationStack.Push(instance); // 将该 UserControl 入栈
                 this.CurrentPage.Content = instance; // 更新当前页面
 
                 // 同时并行执行两个任务
@@ -157,6 +159,7 @@ public partial class NavigationManager : ObservableObject
         {
             navigationStack.Pop(); // 移除当前页面
             this.CurrentPage.Content = navigationStack.Peek(); // 返回上一个页面
+            _ = FadeInAsync(navigationStack.Peek());
         }
     }
 
@@ -169,6 +172,7 @@ public partial class NavigationManager : ObservableObject
             Duration = TimeSpan.FromSeconds(duration)
         };
 
+        userControl.Visibility = Visibility.Visible;
         userControl.BeginAnimation(UIElement.OpacityProperty, fadeInAnimation);
         await Task.Delay((int) ( duration * 1000));
     }
