@@ -459,7 +459,15 @@ public partial class AuthManager : ObservableObject
     {
         EventCenter.Instance.HideDialog();
         EventCenter.Instance.ShowDialog(new LoadingDialog());
-        var loginRes = await Signout();
+        int? loginRes;
+        try
+        {
+            loginRes = await Signout();
+        }
+        catch (Exception)
+        {
+            loginRes = null;
+        }
         EventCenter.Instance.HideDialog();
         if (loginRes != 200)
         {
