@@ -14,7 +14,7 @@ namespace JalreRix.Components;
 public partial class AuthManager : ObservableObject
 {
     [ObservableProperty]
-    public UserDataDutm userData;
+    public UserDataDatum userData;
     [ObservableProperty]
     public string remainingTime = "00h:00m";
     [ObservableProperty]
@@ -432,7 +432,7 @@ public partial class AuthManager : ObservableObject
         }
     }
 
-    partial void OnUserDataChanged(UserDataDutm? oldValue, UserDataDutm? newValue)
+    partial void OnUserDataChanged(UserDataDatum? oldValue, UserDataDatum? newValue)
     {
         IsPremium = newValue != null && newValue.VipLevel > 0;
         IsGuest = newValue == null || string.IsNullOrEmpty(newValue.Email);

@@ -1024,7 +1024,7 @@ public partial class AppState : ObservableObject
         }
     }
 
-    private async Task<IpInfoDutm> FetchLocation()
+    private async Task<IpInfoDatum> FetchLocation()
     {
         var res = await remoteClient.GetNewClient(APIConfig.ipInfo, 5, 1);
         if (string.IsNullOrEmpty(res))

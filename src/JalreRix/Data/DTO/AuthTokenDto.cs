@@ -2,6 +2,6 @@ using System.Text.Json.Serialization;
 
 namespace JalreRix.Data.DTO;
 
-public class AuthTokenDto : BaseDataDto<AuthTokenDutm>
+public class AuthTokenDto : BaseDataDto<AuthTokenDatum>
 {
 }

@@ -2,6 +2,6 @@ using System.Text.Json.Serialization;
 
 namespace JalreRix.Data.DTO;
 
-public class DeviceInfoDto : BaseDataDto<DeviceInfoDutm>
+public class DeviceInfoDto : BaseDataDto<DeviceInfoDatum>
 {
 }

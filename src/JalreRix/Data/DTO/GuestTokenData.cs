@@ -2,6 +2,6 @@ using System.Text.Json.Serialization;
 
 namespace JalreRix.Data.DTO;
 
-public class GuestTokenData : BaseDataDto<GuestTokenDutm>
+public class GuestTokenData : BaseDataDto<GuestTokenDatum>
 {
 }

@@ -8,7 +8,7 @@ public class IpInfo
         CountryCode = countryCode;
     }
 
-    public IpInfo(IpInfoDutm data)
+    public IpInfo(IpInfoDatum data)
     {
         Country = data.Country;
         CountryCode = data.Iso;

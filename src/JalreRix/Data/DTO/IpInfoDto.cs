@@ -2,6 +2,6 @@ using System.Text.Json.Serialization;
 
 namespace JalreRix.Data.DTO;
 
-public class IpInfoDto : BaseDataDto<IpInfoDutm>
+public class IpInfoDto : BaseDataDto<IpInfoDatum>
 {
 }

@@ -1,5 +1,5 @@
 namespace JalreRix.Data.DTO;
 
-public class UserDataDto: BaseDataDto<UserDataDutm>
+public class UserDataDto: BaseDataDto<UserDataDatum>
 {
 }

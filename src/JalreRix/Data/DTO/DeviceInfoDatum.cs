@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace JalreRix.Data.DTO;
 
-public class DeviceInfoDutm
+public class DeviceInfoDatum
 {
     [JsonPropertyName("cooldown")]
     public long Cooldown { get; set; }

@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace JalreRix.Data.DTO;
 
-public class AuthTokenDutm
+public class AuthTokenDatum
 {
     [JsonPropertyName("token")]
     public string Token { get; set; }

@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace JalreRix.Data.DTO;
 
-public class GuestTokenDutm
+public class GuestTokenDatum
 {
     [JsonPropertyName("token")]
     public string Token { get; set; }

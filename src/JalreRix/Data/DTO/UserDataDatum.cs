@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace JalreRix.Data.DTO;
 
-public class UserDataDutm
+public class UserDataDatum
 {
     [JsonPropertyName("vip_level")]
     public int VipLevel { get; set; }

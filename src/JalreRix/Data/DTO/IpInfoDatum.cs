@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace JalreRix.Data.DTO;
 
-public class IpInfoDutm
+public class IpInfoDatum
 {
     [JsonPropertyName("ip")]
     public string Ip { get; set; }
