@@ -60,7 +60,7 @@ public partial class AuthManager : ObservableObject
 
         if (string.IsNullOrEmpty(HttpRequestUtil.Instance.UserToken))
         {
-            var anonymousResponse = await remoteClient.Post(APIConfig.annoUserToken, null, retrys, 10);
+            var anonymousResponse = await remoteClient.Post(APIConfig.anonUserToken, null, retrys, 10);
             if (string.IsNullOrEmpty(anonymousResponse))
             {
                 return null;
@@ -372,7 +372,7 @@ public partial class AuthManager : ObservableObject
         return null;
     }
 
-    private string FormatRemainingTime2(long totalSeconds)
+    private string FormatRemainingHoursAndMinutes(long totalSeconds)
     {
         long hours = totalSeconds / 3600;
         long minutes = (totalSeconds % 3600) / 60;
@@ -439,11 +439,11 @@ public partial class AuthManager : ObservableObject
         AppState.Shared.UpdateUIState();
     }
 
-    public void SingoutDialog()
+    public void SignoutDialog()
     {
         void dobuleActionTrueCallback()
         {
-            ExecuteSingout();
+            ExecuteSignout();
         }
 
         void dobuleActionFalseCallback()
@@ -455,7 +455,7 @@ public partial class AuthManager : ObservableObject
         EventCenter.Instance.ShowDialog(dialog);
     }
 
-    public async void ExecuteSingout()
+    public async void ExecuteSignout()
     {
         EventCenter.Instance.HideDialog();
         EventCenter.Instance.ShowDialog(new LoadingDialog());

@@ -238,7 +238,7 @@ namespace JalreRix.Components
                 if (obj != null)
                     stringContent = new StringContent(CreateObjectJSON(obj), Encoding.UTF8, "application/json");
                 using var request = new HttpRequestMessage(HttpMethod.Post, url);
-                AddHeaders(request, GeneratSignature(GenDefaultHeader()));
+                AddHeaders(request, GenerateSignature(GenDefaultHeader()));
                 if (obj != null)
                     request.Content = stringContent;
                 if (cts != null)
@@ -272,7 +272,7 @@ namespace JalreRix.Components
         {
             HttpResponseMessage response = null;
             using var request = new HttpRequestMessage(HttpMethod.Get, url);
-            AddHeaders(request, GeneratSignature(GenDefaultHeader()));
+            AddHeaders(request, GenerateSignature(GenDefaultHeader()));
             if (cts != null)
             {
                 response = await httpClient.SendAsync(request, cts.Token);
@@ -296,7 +296,7 @@ namespace JalreRix.Components
             var request = new HttpRequestMessage(HttpMethod.Get, url);
             try
             {
-                AddHeaders(request, GeneratSignature(GenDefaultHeader()));
+                AddHeaders(request, GenerateSignature(GenDefaultHeader()));
                 if (cts != null)
                 {
                     return await client.SendAsync(request, cts.Token);
@@ -323,7 +323,7 @@ namespace JalreRix.Components
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "GET";
 
-            AddHeaders(request, GeneratSignature(GenDefaultHeader()));
+            AddHeaders(request, GenerateSignature(GenDefaultHeader()));
 
             if (cts != null)
             {
@@ -358,7 +358,7 @@ namespace JalreRix.Components
         public async Task<HttpResponseMessage> GetStreamAsyncDefaultHeader(string url)
         {
             using var request = new HttpRequestMessage(HttpMethod.Get, url);
-            AddHeaders(request, GeneratSignature(GenDefaultHeader()));
+            AddHeaders(request, GenerateSignature(GenDefaultHeader()));
 
             return await httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
         }
@@ -368,7 +368,7 @@ namespace JalreRix.Components
             var stringContent = new StringContent(CreateObjectJSON(obj), Encoding.UTF8, "application/json");
 
             using var request = new HttpRequestMessage(HttpMethod.Post, url);
-            AddHeaders(request, GeneratSignature(GenDefaultHeader()));
+            AddHeaders(request, GenerateSignature(GenDefaultHeader()));
             request.Content = stringContent;
 
             return await httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
@@ -391,7 +391,7 @@ namespace JalreRix.Components
         }
 
 
-        private Dictionary<string, string> GeneratSignature(Dictionary<string, string> dic)
+        private Dictionary<string, string> GenerateSignature(Dictionary<string, string> dic)
         {
             orgStr.Clear();
             signature.Clear();
@@ -419,7 +419,7 @@ namespace JalreRix.Components
             return dic;
         }
 
-        private Dictionary<string, string> GeneratSignatureCheck(Dictionary<string, string> dic)
+        private Dictionary<string, string> GenerateSignatureCheck(Dictionary<string, string> dic)
         {
             orgStr.Clear();
             signature.Clear();

@@ -273,7 +273,7 @@ namespace JalreRix.Components
             return RequestErrorJson((int)HttpStatusCode.GatewayTimeout);
         }
 
-        public async Task<string> GetNewClient2(string url, int retrys = 3, int intervalDelay = 5)
+        public async Task<string> GetWithWebRequest(string url, int retrys = 3, int intervalDelay = 5)
         {
             TimeSpan delay = TimeSpan.FromSeconds(intervalDelay);
             int attempt = 0;

@@ -12,7 +12,7 @@ namespace JalreRix.Data
         public static string adList = asmUrl("/api/ads");
         // user
         public static string getGuestToken = asmUrl("/api/auth/guest/token");
-        public static string annoUserToken = asmUrl("/api/auth/anon-user/token");
+        public static string anonUserToken = asmUrl("/api/auth/anon-user/token");
         public static string accountLogin = asmUrl("/api/auth/login");
         public static string registerAccount = asmUrl("/api/auth/register");
         public static string bindEmail = asmUrl("/api/auth/bind/email");

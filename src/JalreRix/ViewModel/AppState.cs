@@ -48,7 +48,7 @@ public partial class AppState : ObservableObject
 
     [ObservableProperty] public ObservableCollection<VMServerItem> dyFreeRouteList;
 
-    [ObservableProperty] public bool isRandomRote = true;
+    [ObservableProperty] public bool isRandomRoute = true;
 
     [ObservableProperty] private bool isRouteLoading = true;
 
@@ -150,7 +150,7 @@ public partial class AppState : ObservableObject
             MAuth.GetRemainingTime(999, 10);
             GetAppConfig();
             CheckVersion();
-            FetchLocalionTask();
+            FetchLocationTask();
             RegisterHeartBeat();
         }
         catch (Exception e)
@@ -360,7 +360,7 @@ public partial class AppState : ObservableObject
         }
     }
 
-    public async Task FetchLocalionTask()
+    public async Task FetchLocationTask()
     {
         var res = await FetchLocation();
         // 获取真实IP
@@ -446,7 +446,7 @@ public partial class AppState : ObservableObject
 
             if (lastConnectData.type == ServerType.Static)
             {
-                if (!await ConnectTraff(lastConnectData.id))
+                if (!await ConnectTraffic(lastConnectData.id))
                 {
                     ConnectState = ConnectState.Disconnected;
                     return;
@@ -599,7 +599,7 @@ public partial class AppState : ObservableObject
 
     public async Task ChangeRandomServer()
     {
-        IsRandomRote = true;
+        IsRandomRoute = true;
         await ConnectProxy();
     }
 
@@ -610,7 +610,7 @@ public partial class AppState : ObservableObject
 
     private async Task<ConnectionInfo> GetConnectInfo(RouteDataDto routeData)
     {
-        if (IsRandomRote || routeData.CountryCode == "Auto")
+        if (IsRandomRoute || routeData.CountryCode == "Auto")
         {
             if (lastConnectData == null ||
                 countdownManager.GetRemainingSeconds(AppConfig.randomCountdownKey) <= 0)
@@ -669,7 +669,7 @@ public partial class AppState : ObservableObject
         }
     }
 
-    private async Task<bool> ConnectTraff(string route)
+    private async Task<bool> ConnectTraffic(string route)
     {
         var data = new { id = route };
         var res = await remoteClient.Post(APIConfig.beginConnect, data);
@@ -725,7 +725,7 @@ public partial class AppState : ObservableObject
 
     private async Task<RouteDataDto> GetRandomRoute(List<RouteDataDto> routeDataList)
     {
-        var res = await GetRanomServerRemote();
+        var res = await GetRandomServerRemote();
         if (res != null)
         {
             return res;
@@ -759,7 +759,7 @@ public partial class AppState : ObservableObject
         return routeDataList.Last();
     }
 
-    private async Task<RouteDataDto> GetRanomServerRemote()
+    private async Task<RouteDataDto> GetRandomServerRemote()
     {
         var res = await remoteClient.Get(APIConfig.getRandomServer, 1, 0);
         if (string.IsNullOrEmpty(res))
@@ -1169,12 +1169,12 @@ public partial class AppState : ObservableObject
         OpenUrl(url);
     }
 
-    public void OpenOfficialWebsit()
+    public void OpenOfficialWebsite()
     {
         OpenUrl(AppConfig.officialUrl);
     }
 
-    public void OpenAppleWebsit()
+    public void OpenAppleWebsite()
     {
         OpenUrl(AppConfig.appstoreUrl);
     }

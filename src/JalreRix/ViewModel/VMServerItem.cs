@@ -69,9 +69,9 @@ public partial class VMServerItem : ObservableObject
         }
 
         if(this.Data.CountryCode == "Auto"){
-            AppState.Shared.IsRandomRote = true;
+            AppState.Shared.IsRandomRoute = true;
         } else {
-            AppState.Shared.IsRandomRote = false;
+            AppState.Shared.IsRandomRoute = false;
         }
         if (AppState.Shared.SelectedRoute != null)
         {

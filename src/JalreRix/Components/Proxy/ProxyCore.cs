@@ -108,7 +108,7 @@ namespace JalreRix.Components.Proxy
             }
         }
 
-        public bool CheckAdminPremis()
+        public bool CheckAdminPermission()
         {
             if (!new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator))
             {

@@ -27,7 +27,7 @@ public partial class VMMenu : ObservableObject
         = new Page.Menu.SubView.EmptyView();
 
     [ObservableProperty]
-    public partial UserControl PreviouseView { get; set; }
+    public partial UserControl PreviousView { get; set; }
         = new Page.Menu.SubView.EmptyView();
 
     [ObservableProperty]
@@ -67,7 +67,7 @@ public partial class VMMenu : ObservableObject
         else
         {
             // 退出模式
-            AppState.MAuth.SingoutDialog();
+            AppState.MAuth.SignoutDialog();
         }
     }
 
@@ -83,7 +83,7 @@ public partial class VMMenu : ObservableObject
     private async void ChangeSubView(TabType selectedType)
     {
         UserControl? newView = null;
-        PreviouseView = CurrentView;
+        PreviousView = CurrentView;
 
         if (viewCache.ContainsKey(selectedType))
         {
@@ -95,7 +95,7 @@ public partial class VMMenu : ObservableObject
         }
         else
         {
-            newView = GetSubViewType(selectedType);
+            newView = CreateSubView(selectedType);
 
             if (newView != null)
             {
@@ -111,7 +111,7 @@ public partial class VMMenu : ObservableObject
         }
     }
 
-    private UserControl? GetSubViewType(TabType selectedType)
+    private UserControl? CreateSubView(TabType selectedType)
     {
         switch (selectedType)
         {
@@ -124,14 +124,14 @@ public partial class VMMenu : ObservableObject
             case TabType.Setting:
                 return new Page.Menu.SubView.SettingView();
             case TabType.Feedback:
-                OpenOfficialWebsit();
+                OpenOfficialWebsite();
                 return null;
             default:
                 return null;
         }
     }
 
-    private void OpenOfficialWebsit()
+    private void OpenOfficialWebsite()
     {
         try
         {

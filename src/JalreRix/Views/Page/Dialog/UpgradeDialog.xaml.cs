@@ -27,7 +27,7 @@ namespace JalreRix.Views.Page.Dialog
         private void OnClickAccept(object sender, RoutedEventArgs e)
         {
             Singleton<Data.EventCenter>.Instance.HideDialog(null);
-            ViewModel.AppState.Shared.OpenOfficialWebsit();
+            ViewModel.AppState.Shared.OpenOfficialWebsite();
             ViewModel.AppState.Shared.OpenUrl(downloadUrl);
         }
 

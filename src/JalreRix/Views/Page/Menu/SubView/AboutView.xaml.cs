@@ -20,10 +20,10 @@ public partial class AboutView : UserControl
     {
         InitializeComponent();
         DataContext = this;
-        LestCheckDate();
+        ShowLastCheckDate();
     }
 
-    private void LestCheckDate(bool update = false) {
+    private void ShowLastCheckDate(bool update = false) {
         if (PersistentDataHelper.CheckVersionDate == null || update)
         {
             PersistentDataHelper.CheckVersionDate = GetFormattedCurrentDate();
@@ -35,7 +35,7 @@ public partial class AboutView : UserControl
 
     private void ClickAppStore(object sender, RoutedEventArgs e)
     {
-        AppState.Shared.OpenAppleWebsit();
+        AppState.Shared.OpenAppleWebsite();
     }
 
     private void ClickGooglePlay(object sender, RoutedEventArgs e)
@@ -56,7 +56,7 @@ public partial class AboutView : UserControl
     private void CheckUpgrade(object sender, RoutedEventArgs e)
     {
         AppState.Shared.CheckVersion(true);
-        LestCheckDate(true);
+        ShowLastCheckDate(true);
         
     }
 
