@@ -206,13 +206,13 @@ public partial class AuthManager : ObservableObject
     public async Task<int?> BindEmail(string email)
     {
         var body = new { email = email };
-        var resposne = await remoteClient.Post(APIConfig.bindEmail, body);
-        if (string.IsNullOrEmpty(resposne))
+        var response = await remoteClient.Post(APIConfig.bindEmail, body);
+        if (string.IsNullOrEmpty(response))
         {
             return null;
         }
 
-        var upgradeObj = JsonSerializer.Deserialize<GuestTokenData>(resposne);
+        var upgradeObj = JsonSerializer.Deserialize<GuestTokenData>(response);
         if (upgradeObj == null)
         {
             return null;
@@ -233,13 +233,13 @@ public partial class AuthManager : ObservableObject
     public async Task<long> CheckEmail(string email)
     {
         var body = new { email = email };
-        var resposne = await remoteClient.Post(APIConfig.checkEmail, body);
-        if (string.IsNullOrEmpty(resposne))
+        var response = await remoteClient.Post(APIConfig.checkEmail, body);
+        if (string.IsNullOrEmpty(response))
         {
             return -1;
         }
 
-        var emailStatus = JsonSerializer.Deserialize<CheckEmailDto>(resposne);
+        var emailStatus = JsonSerializer.Deserialize<CheckEmailDto>(response);
         if (emailStatus == null)
         {
             return -1;
@@ -256,13 +256,13 @@ public partial class AuthManager : ObservableObject
     public async Task<int?> Signin(string email, string password)
     {
         var body = new { email = email, password = password };
-        var resposne = await remoteClient.Post(APIConfig.accountLogin, body);
-        if (string.IsNullOrEmpty(resposne))
+        var response = await remoteClient.Post(APIConfig.accountLogin, body);
+        if (string.IsNullOrEmpty(response))
         {
             return null;
         }
 
-        var completedResponse = JsonSerializer.Deserialize<GuestTokenData>(resposne);
+        var completedResponse = JsonSerializer.Deserialize<GuestTokenData>(response);
         if (completedResponse == null)
         {
             return null;
@@ -441,17 +441,17 @@ public partial class AuthManager : ObservableObject
 
     public void SignoutDialog()
     {
-        void dobuleActionTrueCallback()
+        void doubleActionTrueCallback()
         {
             ExecuteSignout();
         }
 
-        void dobuleActionFalseCallback()
+        void doubleActionFalseCallback()
         {
             EventCenter.Instance.HideDialog();
         }
         // Dialog
-        DoubleCheckDialog dialog = new DoubleCheckDialog("JalreRix", logoutConfirmMsg, dobuleActionTrueCallback, dobuleActionFalseCallback);
+        DoubleCheckDialog dialog = new DoubleCheckDialog("JalreRix", logoutConfirmMsg, doubleActionTrueCallback, doubleActionFalseCallback);
         EventCenter.Instance.ShowDialog(dialog);
     }
 
@@ -459,17 +459,17 @@ public partial class AuthManager : ObservableObject
     {
         EventCenter.Instance.HideDialog();
         EventCenter.Instance.ShowDialog(new LoadingDialog());
-        int? loginRes;
+        int? logoutRes;
         try
         {
-            loginRes = await Signout();
+            logoutRes = await Signout();
         }
         catch (Exception)
         {
-            loginRes = null;
+            logoutRes = null;
         }
         EventCenter.Instance.HideDialog();
-        if (loginRes != 200)
+        if (logoutRes != 200)
         {
             EventCenter.Instance.ShowDialog(new AlertDialog("Logout Fail",
                                                           "Logout failed. Please try again later."));

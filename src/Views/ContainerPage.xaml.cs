@@ -46,9 +46,9 @@ public partial class ContainerPage : UserControl
             var content = viewStack.Skip(1).FirstOrDefault();
             if (content is not null) 
             {
-                if (content.Content is UserControl lastView) 
+                if (content.Content is UserControl nextView) 
                 {
-                    return lastView;
+                    return nextView;
                 }
             }
         }
@@ -64,9 +64,9 @@ public partial class ContainerPage : UserControl
         {
             foreach(var dialogView in viewStack) 
             {
-                if (dialogView.Content is UserControl lastView)
+                if (dialogView.Content is UserControl view)
                 {
-                    views.Add(lastView);
+                    views.Add(view);
                 }
                 if(dialog == dialogView.Content) {
                     exist = true;

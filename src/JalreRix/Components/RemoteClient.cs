@@ -54,8 +54,8 @@ namespace JalreRix.Components
                 {
                     if (routesDto != null && routesDto.Data?.List != null)
                     {
-                        var aes = DecryptServer(routesDto!.Data!.List!);
-                        var datas = JsonSerializer.Deserialize<List<RouteDataDto>>(aes);
+                        var routesJson = DecryptServer(routesDto!.Data!.List!);
+                        var datas = JsonSerializer.Deserialize<List<RouteDataDto>>(routesJson);
                         if (datas == null)
                         {
                             return null;

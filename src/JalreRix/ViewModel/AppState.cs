@@ -374,7 +374,7 @@ public partial class AppState : ObservableObject
         }
     }
 
-    public async Task ConnectProxy(bool isResumt = false)
+    public async Task ConnectProxy(bool isResume = false)
     {
         VPNIp = "";
         try
@@ -403,7 +403,7 @@ public partial class AppState : ObservableObject
                 return;
             }
 
-            if (!isResumt)
+            if (!isResume)
             {
                 if (SelectedRoute.Data.Type == ServerType.Static && routeDataList.Count == 0)
                 {
@@ -428,7 +428,7 @@ public partial class AppState : ObservableObject
                 }
             }
 
-            if (isResumt && PauseServer != null)
+            if (isResume && PauseServer != null)
             {
                 lastConnectData = PauseServer;
             }
@@ -634,14 +634,14 @@ public partial class AppState : ObservableObject
                         routeData.Type);
                 }
 
-                var dynList = await remoteClient.GetDyRouteData(random.CountryCode);
-                if (dynList == null)
+                var dynInfo = await remoteClient.GetDyRouteData(random.CountryCode);
+                if (dynInfo == null)
                 {
                     return null;
                 }
                 else
                 {
-                    return new ConnectionInfo(dynList.Host, dynList.Port, dynList.User, dynList.Pass, routeData.CountryCode, routeData.Title, ServerType.Dynamic);
+                    return new ConnectionInfo(dynInfo.Host, dynInfo.Port, dynInfo.User, dynInfo.Pass, routeData.CountryCode, routeData.Title, ServerType.Dynamic);
                 }
             }
 
@@ -656,14 +656,14 @@ public partial class AppState : ObservableObject
                     routeData.Type);
             }
 
-            var dynList = await remoteClient.GetDyRouteData(routeData.CountryCode);
-            if (dynList == null)
+            var dynInfo = await remoteClient.GetDyRouteData(routeData.CountryCode);
+            if (dynInfo == null)
             {
                 return null;
             }
             else
             {
-                return new ConnectionInfo(dynList.Host, dynList.Port, dynList.User, dynList.Pass,
+                return new ConnectionInfo(dynInfo.Host, dynInfo.Port, dynInfo.User, dynInfo.Pass,
                     routeData.CountryCode, routeData.Title, ServerType.Dynamic);
             }
         }
@@ -778,11 +778,11 @@ public partial class AppState : ObservableObject
             return null;
         }
 
-        var list = JsonSerializer.Deserialize<RouteDataDto>(remoteClient.DecryptServer(result.Data.Info));
+        var route = JsonSerializer.Deserialize<RouteDataDto>(remoteClient.DecryptServer(result.Data.Info));
 
-        if (list != null)
+        if (route != null)
         {
-            return list;
+            return route;
         }
 
         return null;
@@ -1126,15 +1126,15 @@ public partial class AppState : ObservableObject
         }
     }
 
-    private bool CompareVersions(string curVersion, string leastVersion)
+    private bool CompareVersions(string curVersion, string latestVersion)
     {
-        if (leastVersion == string.Empty)
+        if (latestVersion == string.Empty)
         {
             return false;
         }
 
         var currentParts = curVersion.Split('.');
-        var latestParts = leastVersion.Split('.');
+        var latestParts = latestVersion.Split('.');
 
         var maxLength = Math.Max(currentParts.Length, latestParts.Length);
         for (int i = 0; i < maxLength; i++)

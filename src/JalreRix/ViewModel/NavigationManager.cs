@@ -69,11 +69,11 @@ public partial class NavigationManager : ObservableObject
                 this.CurrentPage.Content = instance; // 更新当前页面
 
                 // 同时并行执行两个任务
-                var fadeInTask = FadeOutAsync((UserControl)this.PreviousPage.Content);
-                var fadeOutTask = FadeInAsync((UserControl)this.CurrentPage.Content);
+                var fadeOutTask = FadeOutAsync((UserControl)this.PreviousPage.Content);
+                var fadeInTask = FadeInAsync((UserControl)this.CurrentPage.Content);
 
                 // 等待两个任务都完成
-                await Task.WhenAll(fadeInTask, fadeOutTask);
+                await Task.WhenAll(fadeOutTask, fadeInTask);
             }
         }
         catch (Exception)
@@ -81,23 +81,23 @@ public partial class NavigationManager : ObservableObject
         }
     }
 
-    public async Task ShowDialog(UserControl dailog)
+    public async Task ShowDialog(UserControl dialog)
     {
         var dialogVC = (ContainerPage) this.DialogPage;
-        var lastDailog = dialogVC.GetLastView();
+        var lastDialog = dialogVC.GetLastView();
         
-        if (lastDailog != null) {
-            _ = ApplyBlurEffect(lastDailog, 0.3f, 10f);
+        if (lastDialog != null) {
+            _ = ApplyBlurEffect(lastDialog, 0.3f, 10f);
         }
         
 
-        dialogVC.AddViewStack(dailog);
+        dialogVC.AddViewStack(dialog);
         
         Task? blurTask = null;
         if(this.CurrentPage.Content != null) {
             blurTask = ApplyBlurEffect((UserControl)this.CurrentPage.Content, 0.3f, 10f);
         }
-        var inTask = this.FadeInAsync(dailog);
+        var inTask = this.FadeInAsync(dialog);
         if(blurTask != null) {
             await Task.WhenAll(blurTask, inTask);
         } else {
@@ -109,10 +109,10 @@ public partial class NavigationManager : ObservableObject
     public async Task HideDialog(UserControl? dialog = null)
     {
         List<UserControl>? hideDialogs = null;
-        var dialogContainter = (ContainerPage) this.DialogPage;
+        var dialogContainer = (ContainerPage) this.DialogPage;
         if(dialog == null)
         {
-            var last = dialogContainter.GetLastView();
+            var last = dialogContainer.GetLastView();
             if(last != null)
             {
                 hideDialogs = new List<UserControl>();
@@ -121,11 +121,11 @@ public partial class NavigationManager : ObservableObject
         }
         else 
         {
-            hideDialogs = dialogContainter.GetSpecifyView(dialog);
+            hideDialogs = dialogContainer.GetSpecifyView(dialog);
         }
 
         if(hideDialogs == null) {
-            var last = dialogContainter.GetLastView();
+            var last = dialogContainer.GetLastView();
             if(last != null)
             {
                 hideDialogs = new List<UserControl>();
@@ -139,16 +139,16 @@ public partial class NavigationManager : ObservableObject
 
         foreach(var dialogView in hideDialogs)
         {
-            var next = dialogContainter.GetNextView();
-            var defadeOut = this.FadeOutAsync(dialogView, 0.25f);
+            var next = dialogContainer.GetNextView();
+            var fadeOutTask = this.FadeOutAsync(dialogView, 0.25f);
             if (next != null) {
-                var reverttask = this.RemoveBlurEffect(next, 0.3f);
-                await Task.WhenAll(defadeOut, reverttask);
+                var revertTask = this.RemoveBlurEffect(next, 0.3f);
+                await Task.WhenAll(fadeOutTask, revertTask);
             } else {
-                var reverttask = this.RemoveBlurEffect((UserControl)this.CurrentPage.Content, 0.3f);
-                await Task.WhenAll(defadeOut, reverttask);
+                var revertTask = this.RemoveBlurEffect((UserControl)this.CurrentPage.Content, 0.3f);
+                await Task.WhenAll(fadeOutTask, revertTask);
             }
-            dialogContainter.RemoveLastView();
+            dialogContainer.RemoveLastView();
         }
     }
 

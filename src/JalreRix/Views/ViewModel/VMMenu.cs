@@ -143,31 +143,31 @@ public partial class VMMenu : ObservableObject
     private async Task FadeInAsync(UserControl userControl, float duration = 0.35f)
     {
         userControl.Visibility = Visibility.Visible;
-        var storyboard = new DoubleAnimation
+        var fadeInAnimation = new DoubleAnimation
         {
             From = 0,
             To = 1,
             Duration = TimeSpan.FromSeconds(duration)
         };
 
-        userControl.BeginAnimation(UserControl.OpacityProperty, storyboard);
+        userControl.BeginAnimation(UserControl.OpacityProperty, fadeInAnimation);
         await Task.Delay((int)(duration * 1000));
     }
 
     private async Task FadeOutAsync(UserControl userControl, float duration = 0.3f)
     {
-        var storyboard = new DoubleAnimation
+        var fadeOutAnimation = new DoubleAnimation
         {
             From = 1,
             To = 0,
             Duration = TimeSpan.FromSeconds(duration)
         };
-        storyboard.Completed += (sender, args) =>
+        fadeOutAnimation.Completed += (sender, args) =>
         {
             userControl.Visibility = Visibility.Collapsed;
         };
 
-        userControl.BeginAnimation(UserControl.OpacityProperty, storyboard);
+        userControl.BeginAnimation(UserControl.OpacityProperty, fadeOutAnimation);
         await Task.Delay((int)(duration * 1000));
     }
 }

@@ -60,16 +60,16 @@ public partial class DoubleCheckDialog : UserControl
         Init(title, msg, cancelBtn, acceptBtn, null, clickCancel, clickAccept, clickClose);
     }
 
-    public void SetBtnColor(string btn1, string btn2)
+    public void SetBtnColor(string cancelColor, string acceptColor)
     {
-        CancelColor = GetColor(btn1);
-        AccColor = GetColor(btn2);
+        CancelColor = GetColor(cancelColor);
+        AccColor = GetColor(acceptColor);
     }
 
-    public void SetBtnContent(string btn1, string btn2)
+    public void SetBtnContent(string cancelBtn, string acceptBtn)
     {
-        CaBtnContent = btn1;
-        AcBtnContent = btn2;
+        CaBtnContent = cancelBtn;
+        AcBtnContent = acceptBtn;
     }
 
     public void SetMsgContent(string msg)
@@ -77,15 +77,15 @@ public partial class DoubleCheckDialog : UserControl
         MsgContent = msg;
     }
 
-    public void SetClickAction(Action btn1, Action btn2)
+    public void SetClickAction(Action clickCancel, Action clickAccept)
     {
-        onClickCancel = btn1;
-        onClickAcc = btn2;
+        onClickCancel = clickCancel;
+        onClickAcc = clickAccept;
     }
 
-    public void SetClickCloseAction(Action btn)
+    public void SetClickCloseAction(Action clickClose)
     {
-        onClickCloseEvent = btn;
+        onClickCloseEvent = clickClose;
     }
 
     public void Init(string title, string msg, string cancelBtn = null, string acceptBtn = null, string imgPath = null, Action clickCancel = null, Action clickAccept = null, Action clickClose = null)
