@@ -67,7 +67,7 @@ public partial class AuthManager : ObservableObject
             }
 
             var tokenObj = JsonSerializer.Deserialize<AuthTokenDto>(anonymousResponse);
-            if (tokenObj != null && tokenObj != null && tokenObj.Data?.Token != null && tokenObj.Code == 200)
+            if (tokenObj != null && tokenObj.Data?.Token != null && tokenObj.Code == 200)
             {
                 HttpRequestUtil.Instance.UpdateUserToken(tokenObj.Data.Token);
                 return tokenObj.Code;

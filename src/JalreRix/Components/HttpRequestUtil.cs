@@ -44,7 +44,6 @@ namespace JalreRix.Components
         private HttpClient httpClient;
         private StringBuilder orgStr;
         private StringBuilder signature;
-        private string deviceID;
         private Dictionary<string, string> headerDic;
         private MD5 md5;
         #endregion
@@ -55,7 +54,7 @@ namespace JalreRix.Components
             {
                 md5 = new MD5CryptoServiceProvider();
                 httpClient = new HttpClient();
-                deviceID = GenerateDeviceId();
+                deviceId = GenerateDeviceId();
                 orgStr = new StringBuilder(256);
                 signature = new StringBuilder(256);
                 headerDic = new Dictionary<string, string>();
@@ -73,14 +72,14 @@ namespace JalreRix.Components
         /// <returns></returns>
         private string GenerateDeviceId()
         {
-            if (deviceID != null)
-                return deviceID;
+            if (deviceId != null)
+                return deviceId;
 
             string result = PersistentDataHelper.DeviceID;
             if (result != null)
             {
-                deviceID = result;
-                return deviceID;
+                deviceId = result;
+                return deviceId;
             }
 
             StringBuilder sb = new StringBuilder();
@@ -122,8 +121,7 @@ namespace JalreRix.Components
         /// <returns></returns>
         private string CreateObjectJSON(object obj)
         {
-            string jsonString = JsonSerializer.Serialize(obj);
-            return jsonString;
+            return JsonSerializer.Serialize(obj);
         }
 
         /// <summary>
@@ -159,7 +157,7 @@ namespace JalreRix.Components
 
                     return response;
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     if (attempt >= maxRetryCount)
                     {
@@ -233,7 +231,6 @@ namespace JalreRix.Components
             HttpResponseMessage response = null;
             try
             {
-                string result = string.Empty;
                 StringContent stringContent = null;
                 if (obj != null)
                     stringContent = new StringContent(CreateObjectJSON(obj), Encoding.UTF8, "application/json");
@@ -251,7 +248,7 @@ namespace JalreRix.Components
                 }
                 return response;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 if (response != null)
                 {
@@ -342,7 +339,7 @@ namespace JalreRix.Components
                 }, null);
 
                 var timeoutTask = Task.Delay(Timeout.Infinite, cts.Token);
-                var completedTask = await Task.WhenAny(tcs.Task, timeoutTask);
+                await Task.WhenAny(tcs.Task, timeoutTask);
 
                 if (cts.Token.IsCancellationRequested)
                     return null;
@@ -380,7 +377,7 @@ namespace JalreRix.Components
         {
             headerDic.Clear();
             headerDic.Add("ak", ak);
-            headerDic.Add("device-id", deviceID);
+            headerDic.Add("device-id", deviceId);
             headerDic.Add("nonce", Guid.NewGuid().ToString("N"));
             headerDic.Add("timestamp", DateTimeOffset.Now.ToUnixTimeSeconds().ToString());
             headerDic.Add("version", appVersion);

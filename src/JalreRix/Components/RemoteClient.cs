@@ -64,14 +64,14 @@ namespace JalreRix.Components
                         return new GetRouteDataResult(datas, routesDto.Data.RandomIntervals);
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     return null;
                 }
 
                 return null;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return null;
             }
@@ -117,14 +117,14 @@ namespace JalreRix.Components
                         return JsonSerializer.Deserialize<DynamicConnectInfoDatum>(AesDecryptor.Decrypt(dto.Data.Detail, key));
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     return null;
                 }
 
                 return null;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return null;
             }

@@ -181,7 +181,7 @@ public partial class AppState : ObservableObject
                 {
                     Application.Current.Dispatcher.Invoke(UpdateConnectState);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
             }
@@ -500,7 +500,7 @@ public partial class AppState : ObservableObject
                     "Connection Successful", $"Connected to " + lastConnectData.countryName
                 );
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 ConnectState = ConnectState.Disconnected;
             }
@@ -537,7 +537,7 @@ public partial class AppState : ObservableObject
 
             return false;
         }
-        catch (Exception e)
+        catch (Exception)
         {
             return false;
         }
@@ -591,7 +591,7 @@ public partial class AppState : ObservableObject
             }
             CurrentCountry = OrgCountry;
         }
-        catch (Exception e)
+        catch (Exception)
         {
         }
     }
@@ -615,17 +615,15 @@ public partial class AppState : ObservableObject
             if (lastConnectData == null ||
                 countdownManager.GetRemainingSeconds(AppConfig.randomCountdownKey) <= 0)
             {
-                RouteDataDto res;
+                RouteDataDto random;
                 if (routeData.Type == ServerType.Static)
                 {
-                    res = await GetRandomRoute(routeDataList);
+                    random = await GetRandomRoute(routeDataList);
                 }
                 else
                 {
-                    res = GetRandomDynamicRoute(dynamicRouteDataList);
+                    random = GetRandomDynamicRoute(dynamicRouteDataList);
                 }
-
-                var random = res;
 
                 if (routeData.Type == ServerType.Static)
                 {
@@ -820,7 +818,7 @@ public partial class AppState : ObservableObject
 
     private async Task<RouteDataDto> GetRandomRouteRemote()
     {
-        var res = await remoteClient.Get(APIConfig.randomServer);
+        await remoteClient.Get(APIConfig.randomServer);
         return null;
     }
 
@@ -1201,7 +1199,7 @@ public partial class AppState : ObservableObject
             var info = new ProcessStartInfo(url) { UseShellExecute = true };
             Process.Start(info);
         }
-        catch (Exception e)
+        catch (Exception)
         {
         }
     }

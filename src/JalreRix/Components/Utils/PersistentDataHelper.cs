@@ -155,14 +155,14 @@ namespace JalreRix.Components.Utils
             {
                 if (!_value.Equals(value))
                 {
-                    this._value = (T)value;
+                    this._value = value;
                     this.SaveValue(value);
                 }
             }
         }
         public void Increment() // 扩展功能，自增
         {
-            Value = (dynamic)(object)(Value) + 1;
+            Value = (dynamic)Value + 1;
         }
 
         private void SaveValue(T value)
